@@ -14,6 +14,7 @@ using System.Linq;
 using Microsoft.Build.Framework;
 using JetBrains.Util;
 using JetBrains.Util.Logging;
+using ILogger = Microsoft.Build.Framework.ILogger;
 
 namespace MSBuildProfilingLogger
 {
@@ -164,7 +165,7 @@ namespace MSBuildProfilingLogger
 
     private void OnTargetStartedEventHandler(TargetStartedEventArgs args)
     {
-      myEvents.Add("Started target  " + args.TargetName + args.ProjectFile);
+      myEvents.Add("Started target  " + args.TargetName + " " + args.ProjectFile);
       myTargetStack.Push(args.TargetName);
     }
 
