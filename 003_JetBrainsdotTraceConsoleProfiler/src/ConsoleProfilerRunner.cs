@@ -13,10 +13,8 @@ using JetBrains.Annotations;
 using JetBrains.Application;
 using JetBrains.Application.BuildScript.Application.Zones;
 using JetBrains.Application.Progress;
-using JetBrains.Application.Threading;
 using JetBrains.Common.Util;
 using JetBrains.DataFlow;
-using JetBrains.DataFlow.InteractionEvents;
 using JetBrains.Profiler;
 using JetBrains.Profiler.Configuration;
 using JetBrains.Profiler.Host;
@@ -51,6 +49,36 @@ namespace JetBrains.dotTrace.ConsoleProfiler
       myLogger = logger;
       myThreading = threading;
       myHostManager = hostManager;
+    }
+
+    /// <summary>
+    /// Starts the session on the host the configuration names and waits for it to finish. When
+    /// the timeout (in seconds, 0 for none) passes first, the snapshots are taken through
+    /// ProfileController and the session is awaited again. Returns the profiled process's exit
+    /// code.
+    /// </summary>
+    public int RunProfiler([NotNull]ProfileConfiguration configuration, [NotNull]IDoneStrategy doneStrategy, int timeout)
+    {
+      if (configuration == null) throw new ArgumentNullException("configuration");
+      if (doneStrategy == null) throw new ArgumentNullException("doneStrategy");
+      using (var definition = Lifetimes.Define(myLifetime))
+      {
+        var lifetime = definition.Lifetime;
+        var dispatcher = new JetDispatcher();
+        var hostProfile = HostUtil.CreateHost(configuration.HostParameters, lifetime, myHostManager).CreateProfile(configuration);
+        // Subscribed before the start, so no snapshot of a short-lived process is missed.
+        hostProfile.SnapshotDone.Advise(lifetime, args => OnSnapshotDone(dispatcher, doneStrategy, args));
+        hostProfile.LogDone.Advise(lifetime, args => OnLogDone(dispatcher, doneStrategy, args));
+        var profileController = new ProfileController(lifetime, hostProfile);
+        hostProfile.Start();
+        if (!hostProfile.WaitForFinished(timeout > 0 ? TimeSpan.FromSeconds(timeout) : System.Threading.Timeout.InfiniteTimeSpan))
+        {
+          myLogger.LogMessage(LoggingLevel.INFO, string.Format("The profiling timeout of {0} s has passed: taking snapshots", timeout));
+          profileController.StopProfilerAndGetSnapshots();
+          hostProfile.WaitForFinished(System.Threading.Timeout.InfiniteTimeSpan);
+        }
+        return hostProfile.ExitCode;
+      }
     }
 
     private void OnSnapshotDone([NotNull]JetDispatcher dispatcher, [NotNull]IDoneStrategy clientStrategy, ResponsibilityEventArgs<SnapshotDoneEventArgs> args)
