@@ -24,7 +24,6 @@ using JetBrains.Profiler.Factories;
 using JetBrains.Profiler.History;
 using JetBrains.Profiler.HistoryUI;
 using JetBrains.Profiler.HistoryUI.ViewModel;
-using JetBrains.Profiler.HistoryUI.ViewModel.History;
 using JetBrains.Standalone.TabWell.StdApplicationUI.Docking;
 using JetBrains.UI.CrossFramework;
 using JetBrains.Util;

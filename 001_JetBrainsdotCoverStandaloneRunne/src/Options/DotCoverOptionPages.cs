@@ -17,7 +17,6 @@ using JetBrains.UI.Icons.Settings;
 using JetBrains.UsageStatistics.OptionPages.ActivityTracking;
 using JetBrains.UsageStatistics.Resources.UsageStatisticsThemedIcons;
 using JetBrains.UI.Resources.OptionsThemedIcons;
-using JetBrains.dotCover.Presentation.Infrastructure.Options;
 using JetBrains.dotCover.StandaloneRunner.Resources;
 
 namespace JetBrains.dotCover.StandaloneRunner.Options

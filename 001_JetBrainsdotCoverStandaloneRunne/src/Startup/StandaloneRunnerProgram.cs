@@ -10,7 +10,6 @@ using JetBrains.Application;
 using JetBrains.Application.Environment.HostParameters;
 using JetBrains.Common.Util;
 using JetBrains.dotCover.Resources;
-using JetBrains.dotCover.Resources.Registry;
 using JetBrains.Standalone.TabWell.Shell.Host;
 using JetBrains.UI.Application.Env;
 using JetBrains.Util;

@@ -5,7 +5,6 @@
 using System;
 using System.Windows;
 using JetBrains.Util.Logging;
-using JetBrains.Windows;
 
 namespace JetBrains.dotCover.StandaloneRunner.Startup
 {
