@@ -1,7 +1,8 @@
 /*
  * Stand-in for the parts of the desktop shell that the coverage runner's start-up and components
  * use: the pre-release time bomb, the host mixins, the shutdown requests, the application trait,
- * the shell locks with their reentrancy guard, the settings store and the colour theme.
+ * the shell locks with their reentrancy guard, the settings store and the colour theme that the
+ * theme fillers fill.
  */
 using System;
 using System.Collections.Generic;
@@ -208,5 +209,18 @@ namespace JetBrains.Standalone.Shell.Components.Theming
   public abstract class StandaloneThemeColorFiller
   {
     public abstract void FillColorTheme(ColorTheme theme);
+  }
+
+  /// <summary>
+  /// The shell's colour theme, filled at start by every filler component.
+  /// </summary>
+  [ShellComponent]
+  public class StandaloneColorTheme : ColorTheme
+  {
+    public StandaloneColorTheme(IEnumerable<StandaloneThemeColorFiller> fillers)
+    {
+      foreach (var filler in fillers)
+        filler.FillColorTheme(this);
+    }
   }
 }

@@ -138,7 +138,7 @@ namespace JetBrains.Common.Util.Shell
 
     private static MethodInfo FindMain(JetHost host, IEnumerable<Assembly> assemblies)
     {
-      var mains = assemblies.SelectMany(TypesOf).SelectMany(type => type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.DeclaredOnly))
+      var mains = assemblies.SelectMany(ComponentContainer.LoadableTypes).SelectMany(type => type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.DeclaredOnly))
         .Where(method => method.IsDefined(typeof(PublicStaticIntMainAttribute), false)).ToList();
       if (mains.Count != 1)
         throw new InvalidOperationException(string.Format("Host {0}: {1} methods marked [PublicStaticIntMain] in zone {2}", host.HostInfo != null ? host.HostInfo.HostName : "",
@@ -152,19 +152,7 @@ namespace JetBrains.Common.Util.Shell
     private static bool InZone(Assembly assembly, JetHost host)
     {
       var required = host.Zone != null ? typeof(IRequire<>).MakeGenericType(host.Zone) : null;
-      return required == null || TypesOf(assembly).Any(type => type.IsDefined(typeof(ZoneMarkerAttribute), false) && required.IsAssignableFrom(type));
-    }
-
-    private static Type[] TypesOf(Assembly assembly)
-    {
-      try
-      {
-        return assembly.GetTypes();
-      }
-      catch (ReflectionTypeLoadException exception)
-      {
-        return exception.Types.Where(type => type != null).ToArray();
-      }
+      return required == null || ComponentContainer.LoadableTypes(assembly).Any(type => type.IsDefined(typeof(ZoneMarkerAttribute), false) && required.IsAssignableFrom(type));
     }
   }
 }

@@ -192,7 +192,10 @@ namespace JetBrains.Application.Components
       }
     }
 
-    private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+    /// <summary>
+    /// The types of the assembly that load; those that need a missing assembly are passed over.
+    /// </summary>
+    public static IEnumerable<Type> LoadableTypes(Assembly assembly)
     {
       try
       {
