@@ -28,7 +28,7 @@ namespace Tests
       Directory.Delete(myDirectory, true);
     }
 
-    private static int Run(string[] args, out string output, out string errors)
+    internal static int Run(string[] args, out string output, out string errors)
     {
       var oldOut = Console.Out;
       var oldError = Console.Error;

@@ -28,21 +28,10 @@ namespace Tests
 
     private static int Run(out string text, params string[] args)
     {
-      var oldOut = Console.Out;
-      var oldError = Console.Error;
-      var writer = new StringWriter();
-      Console.SetOut(writer);
-      Console.SetError(writer);
-      try
-      {
-        return ProgramMain.Main(args);
-      }
-      finally
-      {
-        Console.SetOut(oldOut);
-        Console.SetError(oldError);
-        text = writer.ToString();
-      }
+      string output, errors;
+      var code = ConsoleProfilerStartTests.Run(args, out output, out errors);
+      text = output + errors;
+      return code;
     }
 
     private string InDir(string name)
