@@ -96,7 +96,8 @@ namespace Tests
           Thread.Sleep(50);
         string text;
         Assert.Equal(0, Run(out text, "/pid=" + dotnet.Id, InDir("a.dtp")));
-        Assert.True(dotnet.HasExited);
+        // Reaping the exited child may lag a little; a process still running would have over a second left.
+        Assert.True(dotnet.WaitForExit(500));
         Assert.Equal(dotnet.Id.ToString(), Field(File.ReadAllText(InDir("a.dtp")), "ProcessId"));
       }
     }
