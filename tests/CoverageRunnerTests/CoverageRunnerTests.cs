@@ -1,5 +1,7 @@
-// Tests of the coverage runner's jobs that need no WPF, through its components as the shared
-// component container creates them.
+/*
+ * Tests of the coverage runner's jobs that need no WPF, through its components as the shared
+ * component container creates them.
+ */
 using System;
 using System.Collections.Generic;
 using System.IO;

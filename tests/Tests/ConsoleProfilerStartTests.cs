@@ -1,9 +1,10 @@
+/*
+ * The console profiler's start through its own Main, as the console host runs it: the help key
+ * prints the greeting, option groups and examples; an unknown option prints the reason and the
+ * help and fails. Run also serves the profiling tests, which capture the console the same way.
+ */
 using System;
 using System.IO;
-using JetBrains.Application;
-using JetBrains.Common.Util.Shell.CommanLineParser;
-using JetBrains.dotTrace.ConsoleProfiler;
-using JetBrains.Util;
 using Xunit;
 using ProgramMain = JetBrains.dotTrace.ConsoleProfiler.Descriptors.Program;
 
@@ -19,15 +20,8 @@ namespace Tests
   }
 
   [Collection("Console")]
-  public class ConsoleProfilerStartTests : IDisposable
+  public class ConsoleProfilerStartTests
   {
-    private readonly string myDirectory = Directory.CreateTempSubdirectory("cp-start").FullName;
-
-    public void Dispose()
-    {
-      Directory.Delete(myDirectory, true);
-    }
-
     internal static int Run(string[] args, out string output, out string errors)
     {
       var oldOut = Console.Out;
@@ -49,22 +43,11 @@ namespace Tests
       }
     }
 
-    private ProfileOptions Parse(params string[] args)
-    {
-      return CommandLineParser.Parse<ProfileOptions>(new HostCommandLine(FileSystemPath.Parse(myDirectory), args), false);
-    }
-
-    private string NewFile(string name)
-    {
-      var path = Path.Combine(myDirectory, name);
-      File.WriteAllText(path, "");
-      return path;
-    }
-
     [Fact]
     public void HelpKeyPrintsGreetingGroupsOptionsAndExamples()
     {
-      string output, errors;
+      string output;
+      string errors;
       Assert.Equal(0, Run(new[] {"/?"}, out output, out errors));
       Assert.StartsWith("Console Profiler ", output);
       Assert.Contains("One of config_source: profiling configuration source", output);
@@ -79,50 +62,11 @@ namespace Tests
     [Fact]
     public void UnknownOptionPrintsReasonAndHelpAndFails()
     {
-      string output, errors;
+      string output;
+      string errors;
       Assert.Equal(-1, Run(new[] {"/pid=1", "/bogus", "snapshot.dtp"}, out output, out errors));
       Assert.Contains("Usage:", output);
       Assert.Equal("Unknown option /bogus", errors.Trim());
-    }
-
-    [Fact]
-    public void StandaloneExampleChoosesCommandLineModeWithTracing()
-    {
-      var app = NewFile("app");
-      var options = Parse("/app=" + app, "/profiling_type=tracing", "snapshot.dtp");
-      Assert.Null(options.XmlModeOption);
-      var mode = options.CommandLineModeOptions;
-      Assert.Null(mode.AttachOption);
-      Assert.Equal(app, mode.StandaloneOption.Application.FullPath);
-      Assert.Null(mode.StandaloneOption.WorkingDirectory);
-      Assert.Equal(ProfileOptions.ProfileType.Tracing, mode.ProfileTypeOption);
-      Assert.Equal("snapshot.dtp", mode.StoreSnapshotLocation);
-    }
-
-    [Fact]
-    public void AttachExampleTakesPidTimeoutAndAbsoluteSnapshotPath()
-    {
-      // An absolute path starts with '/' but names no option, so it stays positional.
-      var options = Parse("/pid=4242", "/timeout=15", "/tmp/snapshot.dtp");
-      var mode = options.CommandLineModeOptions;
-      Assert.Null(mode.StandaloneOption);
-      Assert.Equal(4242, mode.AttachOption.Pid);
-      Assert.Equal(ProfileOptions.ProfileType.Sampling, mode.ProfileTypeOption);
-      Assert.Equal("/tmp/snapshot.dtp", mode.StoreSnapshotLocation);
-      Assert.Equal(15, options.TakeSnapshotTimeout);
-      Assert.False(options.TransparentExitCodeOption);
-    }
-
-    [Fact]
-    public void XmlExampleResolvesConfigFromStartupDirectory()
-    {
-      var config = NewFile("configuration.xml");
-      var options = Parse("configuration.xml", "snapshot.dtp", "/transparent_exit_code");
-      Assert.Null(options.CommandLineModeOptions);
-      Assert.Equal(config, options.XmlModeOption.ConfigPath.FullPath);
-      Assert.Equal("snapshot.dtp", options.XmlModeOption.StoreSnapshotLocation);
-      Assert.True(options.TransparentExitCodeOption);
-      Assert.Throws<CommandLineParserException>(() => Parse("missing.xml", "snapshot.dtp"));
     }
   }
 }

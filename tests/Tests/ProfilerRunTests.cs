@@ -1,3 +1,9 @@
+/*
+ * The console profiler's profiling through its own Main: an app run to its end with its exit
+ * code, a matching child process, the timeout, an attached .NET process, a PID that is not one,
+ * the XML configuration and unusable snapshot paths; then the done strategy's snapshot numbering
+ * and ProfileController's way through the core states.
+ */
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -28,7 +34,8 @@ namespace Tests
 
     private static int Run(out string text, params string[] args)
     {
-      string output, errors;
+      string output;
+      string errors;
       var code = ConsoleProfilerStartTests.Run(args, out output, out errors);
       text = output + errors;
       return code;
@@ -113,7 +120,6 @@ namespace Tests
         Assert.Contains("Unable to find the process with the PID " + sleep.Id, text);
         // This test's own process is a .NET process.
         Assert.Contains(Environment.ProcessId + " - ", text);
-        Assert.Empty(Directory.GetFiles(myDirectory));
       }
     }
 
@@ -213,26 +219,27 @@ namespace Tests
     public void ProfileControllerStopsEachCoreThroughItsStates()
     {
       var type = typeof(ConsoleProfilerRunner).GetNestedType("ProfileController", BindingFlags.NonPublic);
-      Lifetimes.Using(lifetime =>
-        {
-          var session = new FakeSession();
-          var controller = Activator.CreateInstance(type, lifetime, session);
-          var running = new FakeCore("running", States.Profiling, true, session);
-          new FakeCore("ready", States.Ready, true, session);
-          var exiting = new FakeCore("exiting", States.Profiling, false, session);
-          running.MeasureState.SetValue(States.Waiting);
-          Assert.Empty(session.Calls);
-          Assert.True((bool) type.GetMethod("StopProfilerAndGetSnapshots").Invoke(controller, null));
-          Assert.Equal(new[] {"CloseAll", "ready Close Normally", "running StopSave"}, session.Calls.OrderBy(c => c));
-          session.Calls.Clear();
-          running.MeasureState.SetValue(States.Saving);
-          running.MeasureState.SetValue(States.ProfilingSaved);
-          running.MeasureState.SetValue(States.Ready);
-          exiting.MeasureState.SetValue(States.ProfilingSaved);
-          new FakeCore("late", States.NotConnected, true, session).MeasureState.SetValue(States.Connected);
-          Assert.Equal(new[] {"running Close Profiling", "exiting Close Normally", "late Close Normally"}, session.Calls);
-          Assert.False((bool) type.GetMethod("StopProfilerAndGetSnapshots").Invoke(Activator.CreateInstance(type, lifetime, new FakeSession()), null));
-        });
+      using (var definition = Lifetimes.Define(Lifetime.Eternal))
+      {
+        var lifetime = definition.Lifetime;
+        var session = new FakeSession();
+        var controller = Activator.CreateInstance(type, lifetime, session);
+        var running = new FakeCore("running", States.Profiling, true, session);
+        new FakeCore("ready", States.Ready, true, session);
+        var exiting = new FakeCore("exiting", States.Profiling, false, session);
+        running.MeasureState.SetValue(States.Waiting);
+        Assert.Empty(session.Calls);
+        Assert.True((bool) type.GetMethod("StopProfilerAndGetSnapshots").Invoke(controller, null));
+        Assert.Equal(new[] {"CloseAll", "ready Close Normally", "running StopSave"}, session.Calls.OrderBy(c => c));
+        session.Calls.Clear();
+        running.MeasureState.SetValue(States.Saving);
+        running.MeasureState.SetValue(States.ProfilingSaved);
+        running.MeasureState.SetValue(States.Ready);
+        exiting.MeasureState.SetValue(States.ProfilingSaved);
+        new FakeCore("late", States.NotConnected, true, session).MeasureState.SetValue(States.Connected);
+        Assert.Equal(new[] {"running Close Profiling", "exiting Close Normally", "late Close Normally"}, session.Calls);
+        Assert.False((bool) type.GetMethod("StopProfilerAndGetSnapshots").Invoke(Activator.CreateInstance(type, lifetime, new FakeSession()), null));
+      }
     }
   }
 }

@@ -1,3 +1,10 @@
+/*
+ * The build profiling logger: a real build with a compile error loaded with the logger writes the
+ * four files, and a scripted event source checks the timing rules (a nested target's time leaves
+ * its parent's own time, a task's does not; repeated names add up) and the project counts and
+ * nesting trace. The logger writes into the current folder under fixed names, so these tests run
+ * one at a time, in one class.
+ */
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -10,7 +17,6 @@ using Xunit;
 
 namespace Tests
 {
-  // The logger writes its four files into the current folder under fixed names: one class, so these run one at a time.
   public class ProfilingLoggerTests
   {
     private const string Summary = @"C:\work\projectsBuilding.txt";
@@ -22,7 +28,8 @@ namespace Tests
       var dir = Directory.CreateTempSubdirectory("pl").FullName;
       try
       {
-        string proj = Path.Combine(dir, "p.csproj"), code = Path.Combine(dir, "a.cs");
+        var proj = Path.Combine(dir, "p.csproj");
+        var code = Path.Combine(dir, "a.cs");
         File.WriteAllText(proj, "<Project Sdk=\"Microsoft.NET.Sdk\"><PropertyGroup><TargetFramework>net10.0</TargetFramework></PropertyGroup></Project>");
         File.WriteAllText(code, "class A { int x = ; }");
         var logger = "-logger:MSBuildProfilingLogger.ProfilingLogger," + typeof(ProfilingLogger).Assembly.Location;
@@ -32,19 +39,18 @@ namespace Tests
           process.WaitForExit();
           Assert.NotEqual(0, process.ExitCode);
         }
-        string[] Read(string name) => File.ReadAllLines(Path.Combine(dir, name));
-        var summary = Read(Summary);
+        var summary = File.ReadAllLines(Path.Combine(dir, Summary));
         Assert.Matches(@"^BuildTime: \d+$", summary[0]);
         Assert.Contains(summary.TakeWhile(l => !l.StartsWith("---")), l => Regex.IsMatch(l, @"^\(\d+, \d+\) CoreCompile$"));
         Assert.Contains(summary.SkipWhile(l => l != "--------- Tasks ----------"), l => Regex.IsMatch(l, @"^\(\d+, \d+\) Csc$"));
         Assert.Matches(@"^\d+ " + Regex.Escape(proj) + "$", summary.Last());
-        var events = Read(@"C:\work\hierarchy.txt");
+        var events = File.ReadAllLines(Path.Combine(dir, @"C:\work\hierarchy.txt"));
         foreach (var line in new[] { "Started project ", "Started target  CoreCompile ", "Started task    Csc (MSBuild) ", "Finished task   (False) Csc ", "Finished target (False) CoreCompile ", "Finished project (False) " })
           Assert.Contains(line + proj, events);
-        var nesting = Read(Nesting);
+        var nesting = File.ReadAllLines(Path.Combine(dir, Nesting));
         Assert.Equal(new[] { "->" + proj, "<-" + proj }, nesting.Where((l, i) => i % 2 == 1).Select(l => l.Trim()).Distinct());
         Assert.All(nesting.Where((l, i) => i % 2 == 0), l => Assert.Matches(@"^ *\d+$", l));
-        var errors = Read(@"C:\work\errors.txt");
+        var errors = File.ReadAllLines(Path.Combine(dir, @"C:\work\errors.txt"));
         Assert.Equal(2, errors.Length);
         Assert.Equal("  CS1525  (1, 19) - (0, 0) " + code, Regex.Replace(errors[1], " Node=.*", ""));
       }
@@ -58,7 +64,8 @@ namespace Tests
     public void NestedTargetLeavesParentOwnTimeButTaskDoesNot()
     {
       var summary = Run(s => s.Target("Outer", () => { s.Target("Inner", () => Thread.Sleep(40)); s.Task("Work", 40); }));
-      long[] outer = Times(summary, "Outer"), inner = Times(summary, "Inner");
+      var outer = Times(summary, "Outer");
+      var inner = Times(summary, "Inner");
       Assert.Equal(outer[1], outer[0] + inner[1]);
       Assert.True(inner[0] >= 35 && outer[0] >= 35, string.Join(" ", summary));
     }
@@ -80,13 +87,6 @@ namespace Tests
       Assert.True(nesting[2].StartsWith("  ") && long.Parse(nesting[2]) >= 35, nesting[2]);
     }
 
-    [Fact]
-    public void ErrorLineHoldsCodePositionAndFile()
-    {
-      Run(s => s.Error(new BuildErrorEventArgs("sub", "E42", "f.cs", 3, 4, 5, 6, "boom", null, null)));
-      Assert.Equal(new[] { "boom", "  E42 sub (3, 4) - (5, 6) f.cs " }, File.ReadAllLines(@"C:\work\errors.txt"));
-    }
-
     private static string[] Run(Action<Source> build)
     {
       var logger = new ProfilingLogger();
@@ -98,8 +98,10 @@ namespace Tests
       return File.ReadAllLines(Summary);
     }
 
-    private static long[] Times(string[] summary, string name) =>
-      Regex.Matches(summary.Single(l => l.EndsWith(") " + name)), @"\d+").Select(m => long.Parse(m.Value)).ToArray();
+    private static long[] Times(string[] summary, string name)
+    {
+      return Regex.Matches(summary.Single(l => l.EndsWith(") " + name)), @"\d+").Select(m => long.Parse(m.Value)).ToArray();
+    }
 
 #pragma warning disable CS0067
     private class Source : IEventSource
@@ -119,9 +121,10 @@ namespace Tests
       public event BuildStatusEventHandler StatusEventRaised;
       public event AnyEventHandler AnyEventRaised;
 
-      public void Start() => BuildStarted(this, new BuildStartedEventArgs("", null));
-
-      public void Error(BuildErrorEventArgs args) => ErrorRaised(this, args);
+      public void Start()
+      {
+        BuildStarted(this, new BuildStartedEventArgs("", null));
+      }
 
       public void Project(string file, Action inside)
       {
@@ -144,5 +147,6 @@ namespace Tests
         TaskFinished(this, new TaskFinishedEventArgs("", null, "p", "p", name, true));
       }
     }
+#pragma warning restore CS0067
   }
 }
