@@ -173,8 +173,6 @@ namespace Tests
       public readonly List<string> Calls = new List<string>();
       public IProperty<bool> Finished { get; } = new Property<bool>("Finished");
       public CollectionEvents<object> Connections { get; } = new CollectionEvents<object>();
-      public ISignal<ResponsibilityEventArgs<SnapshotDoneEventArgs>> SnapshotDone { get; } = null;
-      public ISignal<ResponsibilityEventArgs<LogDoneEventArgs>> LogDone { get; } = null;
 
       public void CloseAll()
       {

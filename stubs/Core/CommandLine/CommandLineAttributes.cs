@@ -151,7 +151,7 @@ namespace JetBrains.Common.Util.Shell.CommanLineParser
 
     internal override object Convert(string value, Type fieldType, FileSystemPath directory)
     {
-      return value == null || ConvertValue(value, fieldType, directory) is true;
+      return value == null || (bool) ConvertValue(value, fieldType, directory);
     }
 
     protected override object ConvertValue(string value, Type fieldType, FileSystemPath directory)

@@ -12,7 +12,6 @@ namespace JetBrains.Interop.WinApi
   [Flags]
   public enum MessageBoxFlags : uint
   {
-    MB_OK = 0,
     MB_OKCANCEL = 1,
     MB_ABORTRETRYIGNORE = 2,
     MB_YESNOCANCEL = 3,

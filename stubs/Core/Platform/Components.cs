@@ -74,7 +74,6 @@ namespace JetBrains.Application.Components
 {
   public interface IComponentContainer
   {
-    object GetComponent(Type type);
     T GetComponent<T>();
   }
 

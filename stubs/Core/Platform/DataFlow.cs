@@ -4,7 +4,6 @@
  * subscription ends with the lifetime it was made under.
  */
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace JetBrains.DataFlow
@@ -30,7 +29,8 @@ namespace JetBrains.DataFlow
     {
       if (lifetime.IsTerminated)
         return;
-      myOnAdvise?.Invoke(handler);
+      if (myOnAdvise != null)
+        myOnAdvise(handler);
       lock (myHandlers)
         myHandlers.Add(handler);
       lifetime.AddAction(() =>
@@ -79,11 +79,9 @@ namespace JetBrains.DataFlow
   {
     public PropertyChangedEventArgs(T oldValue, T newValue)
     {
-      Old = oldValue;
       New = newValue;
     }
 
-    public T Old { get; private set; }
     public T New { get; private set; }
 
     public bool HasNew
@@ -113,7 +111,6 @@ namespace JetBrains.DataFlow
     public T Value
     {
       get { return myValue; }
-      set { SetValue(value); }
     }
 
     public ISignal<PropertyChangedEventArgs<T>> Change { get; private set; }
@@ -152,7 +149,8 @@ namespace JetBrains.DataFlow
       LifetimeDefinition current = null;
       Action<T> take = value =>
       {
-        current?.Terminate();
+        if (current != null)
+          current.Terminate();
         current = null;
         if (value == null)
           return;
@@ -193,7 +191,7 @@ namespace JetBrains.DataFlow
   /// A thread-safe collection. A handler advised on AddRemove is first told of the items already
   /// there, as added.
   /// </summary>
-  public class CollectionEvents<T> : IEnumerable<T>
+  public class CollectionEvents<T>
   {
     private readonly List<T> myItems = new List<T>();
 
@@ -207,11 +205,6 @@ namespace JetBrains.DataFlow
     }
 
     public ISignal<AddRemoveEventArgs<T>> AddRemove { get; private set; }
-
-    public int Count
-    {
-      get { lock (myItems) return myItems.Count; }
-    }
 
     public void Add(T item)
     {
@@ -227,16 +220,6 @@ namespace JetBrains.DataFlow
           return false;
       AddRemove.Fire(new AddRemoveEventArgs<T>(item, false));
       return true;
-    }
-
-    public IEnumerator<T> GetEnumerator()
-    {
-      return ((IEnumerable<T>) ToArray()).GetEnumerator();
-    }
-
-    IEnumerator IEnumerable.GetEnumerator()
-    {
-      return GetEnumerator();
     }
 
     public T[] ToArray()

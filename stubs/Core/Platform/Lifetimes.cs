@@ -81,12 +81,6 @@ namespace JetBrains.DataFlow
       using (var definition = new LifetimeDefinition())
         return func(definition.Lifetime);
     }
-
-    public static void Using(Action<Lifetime> action)
-    {
-      using (var definition = new LifetimeDefinition())
-        action(definition.Lifetime);
-    }
   }
 }
 

@@ -73,9 +73,11 @@ namespace JetBrains.Profiler.Util
       {
         return File.ReadAllText("/proc/" + pid + "/" + name);
       }
-      catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+      catch (Exception e)
       {
-        return null;
+        if (e is IOException || e is UnauthorizedAccessException)
+          return null;
+        throw;
       }
     }
   }

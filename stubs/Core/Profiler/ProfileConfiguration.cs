@@ -72,9 +72,12 @@ namespace JetBrains.Profiler.Configuration
               ProcessNameFilter = Attr(filter, "ProcessNameFilter", "*"),
               Type = Enum<FilterType>(Attr(filter, "Type", "IncludeByName"))
             });
+        var fileName = Attr(argument, "FileName", null);
+        if (fileName == null)
+          throw new FormatException("StandaloneArgument needs FileName");
         Argument = new StandaloneArgument
           {
-            FileName = Attr(argument, "FileName", null) ?? throw new FormatException("StandaloneArgument needs FileName"),
+            FileName = fileName,
             Arguments = Attr(argument, "Arguments", ""),
             WorkingDirectory = Attr(argument, "WorkingDirectory", null),
             Scope = new ScopeArgument {ProcessFilters = filters.ToArray()},
@@ -82,11 +85,16 @@ namespace JetBrains.Profiler.Configuration
           };
       }
       else if ((argument = element["AttachArgument"]) != null)
+      {
+        var processId = Attr(argument, "ProcessId", null);
+        if (processId == null)
+          throw new FormatException("AttachArgument needs ProcessId");
         Argument = new AttachArgument
           {
-            ProcessId = int.Parse(Attr(argument, "ProcessId", null) ?? throw new FormatException("AttachArgument needs ProcessId")),
+            ProcessId = int.Parse(processId),
             RuntimeVersion = Version.Parse(Attr(argument, "RuntimeVersion", "0.0"))
           };
+      }
       else
         throw new FormatException("The configuration names no StandaloneArgument or AttachArgument");
     }

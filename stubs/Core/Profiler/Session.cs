@@ -54,8 +54,6 @@ namespace JetBrains.Profiler.Profile
   public interface IHostProfileSubscription
   {
     CollectionEvents<object> Connections { get; }
-    ISignal<ResponsibilityEventArgs<SnapshotDoneEventArgs>> SnapshotDone { get; }
-    ISignal<ResponsibilityEventArgs<LogDoneEventArgs>> LogDone { get; }
   }
 
   public interface IMeasureCoreHostProfile
@@ -82,10 +80,7 @@ namespace JetBrains.Profiler.Profile
   {
     public LogDoneEventArgs(string log)
     {
-      Log = log;
     }
-
-    public string Log { get; private set; }
   }
 }
 
