@@ -70,7 +70,7 @@ namespace JetBrains.dotCover.StandaloneRunner.Components
           dockSite.Resources.Add(AssetResourceKeys.TabbedMdiContainerTabItemGlyphBackgroundHoverBrushKey, Brushes.Black);
           // Header top margin is zero on three sides, with a bottom value of -0.01.
           dockSite.Resources.Add(AssetResourceKeys.TabbedMdiContainerTabControlHeaderTopMarginNormalThicknessKey, new Thickness(0.0, 0.0, 0.0, -0.01));
-          dockSite.Resources.Add(AssetResourceKeys.TabbedMdiContainerTabItemBorderNormalCornerRadiusKey, 0);
+          dockSite.Resources.Add(AssetResourceKeys.TabbedMdiContainerTabItemBorderNormalCornerRadiusKey, new CornerRadius(0));
         });
     }
   }

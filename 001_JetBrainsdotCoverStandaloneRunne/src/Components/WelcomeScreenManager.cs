@@ -34,7 +34,7 @@ namespace JetBrains.dotCover.StandaloneRunner.Components
   internal class WelcomeScreenManager : IWelcomeScreenActionsExecutor
   {
     /// <summary>
-    /// The parent lifetime for the welcome view model and for each welcome window's child lifetime.
+    /// The parent lifetime for each welcome window's child lifetime, which also holds its view model.
     /// </summary>
     [NotNull] private readonly Lifetime myLifetime;
     [NotNull] private readonly IHistoryManager myHistoryManager;
@@ -88,23 +88,22 @@ namespace JetBrains.dotCover.StandaloneRunner.Components
       // The header, title, label and below-screen label are fixed text, shown centered.
       var welcomeData = new WelcomeData(null, header, title, label, belowScreenLabel, TextAlignment.Center);
 
+      // Each call creates a separate document window on its own child lifetime of the component
+      // lifetime.
+      var lifetimeDefinition = Lifetimes.Define(myLifetime);
       // The view model gets this object as its actions executor, which is how the screen's buttons
       // reach the methods below. It is offered only the Profile mode.
       var welcomeScreenVM = 
-        new WelcomeScreenVM(myLifetime, myHistoryManager, this, null, welcomeData, new ProfileMode[]{ ProfileMode.Profile }, 8*4, 16)
+        new WelcomeScreenVM(lifetimeDefinition.Lifetime, myHistoryManager, this, null, welcomeData, new ProfileMode[]{ ProfileMode.Profile }, 8*4, 16)
       {
         EmptyScreenBackground = new SolidColorBrush(Colors.White)
       };
       var welcomeScreenControl = new WelcomeScreenControl { DataContext = welcomeScreenVM };
 
-      // Each call creates a separate document window on its own child lifetime of the component
-      // lifetime.
-      var lifetimeDefinition = Lifetimes.Define(myLifetime);
       var documentWindow = myDockingManager.CreateDocumentWindow(lifetimeDefinition.Lifetime, "Welcome");
       documentWindow.Content = new EitherControl(welcomeScreenControl);
       documentWindow.Activate(true);
-      // Closing the frame ends only the window's child lifetime. The view model stays on the
-      // component lifetime.
+      // Closing the frame ends the window's child lifetime, which releases the view model too.
       documentWindow.Frame.Closed.Advise(lifetimeDefinition.Lifetime, lifetimeDefinition.Terminate);
     }
 
