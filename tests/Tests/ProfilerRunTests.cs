@@ -130,7 +130,7 @@ namespace Tests
       while (!File.Exists(Path.Combine(root.FullName, "Tools.slnx")))
         root = root.Parent;
       string text;
-      Assert.Equal(0, Run(out text, Path.Combine(root.FullName, "003_JetBrainsdotTraceConsoleProfiler", "sample-config.xml"), myDirectory));
+      Assert.Equal(0, Run(out text, Path.Combine(root.FullName, "ConsoleProfiler", "sample-config.xml"), myDirectory));
       Assert.Equal(new[] {"sh", "sleep"}, Directory.GetFiles(myDirectory).Select(f => Field(File.ReadAllText(f), "Name")).OrderBy(n => n));
       File.WriteAllText(InDir("bad.xml"), "not xml");
       Assert.Equal(-1, Run(out text, InDir("bad.xml"), myDirectory));
