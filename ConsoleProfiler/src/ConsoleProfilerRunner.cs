@@ -118,7 +118,7 @@ namespace JetBrains.dotTrace.ConsoleProfiler
       /// Set under the myConnectedCores lock in StopProfilerAndGetSnapshots and read when a new
       /// core connects.
       /// </summary>
-      private volatile bool myIsTeminating;
+      private volatile bool myIsTerminating;
 
       /// <summary>
       /// Both the connection callback and StopProfilerAndGetSnapshots lock this dictionary, so
@@ -143,7 +143,7 @@ namespace JetBrains.dotTrace.ConsoleProfiler
               if (a.IsRemoving)
                 myConnectedCores.Remove(coreHostProfile);
               if (a.IsAdding)
-                myConnectedCores.Add(coreHostProfile, new CoreController(lifetime, coreHostProfile, myIsTeminating));
+                myConnectedCores.Add(coreHostProfile, new CoreController(lifetime, coreHostProfile, myIsTerminating));
             }
           });
       }
@@ -153,7 +153,7 @@ namespace JetBrains.dotTrace.ConsoleProfiler
         ((IHostProfile)myHostProfileSubscription).CloseAll();
         lock (myConnectedCores)
         {
-          myIsTeminating = true;
+          myIsTerminating = true;
           if (myConnectedCores.Values.Count == 0)
             return false;
           myConnectedCores.Values.ForEach(t => t.Close());

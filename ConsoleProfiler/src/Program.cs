@@ -146,7 +146,7 @@ namespace JetBrains.dotTrace.ConsoleProfiler
     /// Registered with an empty help text.
     /// </summary>
     [BoolOption("debug_loging", "")]
-    public readonly bool DebugLoging;
+    public readonly bool DebugLogging;
   }
 
   internal static class HostProfileExtensions

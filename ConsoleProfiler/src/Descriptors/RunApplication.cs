@@ -48,11 +48,11 @@ namespace JetBrains.dotTrace.ConsoleProfiler.Descriptors
       exitCodeController.ExitCode = -1;
       // OK/Cancel and unrecognised dialog styles are answered with IDOK; retry, abort and yes/no
       // styles return null.
-      MessageBox.MessageBoxHandlers.Add(lifetime, (ptr, s, arg3, arg4) =>
+      MessageBox.MessageBoxHandlers.Add(lifetime, (owner, text, caption, flags) =>
         {
           // The mask keeps only the button-set bits, so icon and default-button flags don't change
           // which case matches.
-          switch (arg4 & MessageBoxFlags.MB_TYPEMASK)
+          switch (flags & MessageBoxFlags.MB_TYPEMASK)
           {
             case MessageBoxFlags.MB_OKCANCEL:
               return DialogBoxCommandId.IDOK;
@@ -73,35 +73,35 @@ namespace JetBrains.dotTrace.ConsoleProfiler.Descriptors
         {
           try
           {
-            ProfileOptions commandLineParser = CommandLineParser.Parse<ProfileOptions>(commandLine, false);
+            ProfileOptions profileOptions = CommandLineParser.Parse<ProfileOptions>(commandLine, false);
 
-            consoleLogger.Debug = commandLineParser.DebugLoging;
+            consoleLogger.Debug = profileOptions.DebugLogging;
 
             ProfileConfiguration configuration = null;
             DoneStrategy doneStrategy = null;
 
             // XML mode wins when both option groups are present; if neither is set, configuration
             // stays null and the check below throws.
-            if (commandLineParser.XmlModeOption != null)
+            if (profileOptions.XmlModeOption != null)
             {
               configuration =
-                configurationBuilder.BuildConfigurationFromXml(commandLineParser.XmlModeOption.ConfigPath);
+                configurationBuilder.BuildConfigurationFromXml(profileOptions.XmlModeOption.ConfigPath);
 
-              doneStrategy = new DoneStrategy(commandLineParser.XmlModeOption.StoreSnapshotLocation);
+              doneStrategy = new DoneStrategy(profileOptions.XmlModeOption.StoreSnapshotLocation);
             }
-            else if (commandLineParser.CommandLineModeOptions != null)
+            else if (profileOptions.CommandLineModeOptions != null)
             {
               configuration =
-                configurationBuilder.BuildConfigurationFromCommands(commandLineParser.CommandLineModeOptions);
+                configurationBuilder.BuildConfigurationFromCommands(profileOptions.CommandLineModeOptions);
 
-              doneStrategy = new DoneStrategy(commandLineParser.CommandLineModeOptions.StoreSnapshotLocation);
+              doneStrategy = new DoneStrategy(profileOptions.CommandLineModeOptions.StoreSnapshotLocation);
             }
 
             if (configuration == null)
               throw new Exception("Invalid command line");
 
             int childProcessExitCode = runner.RunProfiler(configuration, doneStrategy,
-              commandLineParser.TakeSnapshotTimeout);
+              profileOptions.TakeSnapshotTimeout);
             // Returning here leaves the exit code at -1 even though the profiled process ran to
             // completion.
             if (doneStrategy.HasErrorsOnSavingSnapshot)
@@ -109,7 +109,7 @@ namespace JetBrains.dotTrace.ConsoleProfiler.Descriptors
 
             // With the transparent option the child's exit code is passed through; otherwise
             // success is 0.
-            exitCodeController.ExitCode = commandLineParser.TransparentExitCodeOption
+            exitCodeController.ExitCode = profileOptions.TransparentExitCodeOption
               ? childProcessExitCode
               : 0;
           }
