@@ -85,55 +85,53 @@ namespace JetBrains.dotTrace.ConsoleProfiler
       // Without use_api, CoreOptions keeps whatever ProfileConfiguration starts with.
       if (commandLineModeOptions.UseApi)
         configuration.CoreOptions = new CoreOptions {ControlKind = ControlKind.ApiControl};
+      var standaloneArguments = commandLineModeOptions.StandaloneOption;
+      var attachArguments = commandLineModeOptions.AttachOption;
+      // Standalone is checked first. If neither target was parsed, the method throws "Invalid
+      // command line".
+      if (standaloneArguments != null)
       {
-        var standaloneArguments = commandLineModeOptions.StandaloneOption;
-        var attachArguments = commandLineModeOptions.AttachOption;
-        // Standalone is checked first. If neither target was parsed, the method throws "Invalid
-        // command line".
-        if (standaloneArguments != null)
-        {
-          // With no mask, filters stays null and ProfileChildProcesses is false. A mask such as
-          // "worker*" gives one active include-by-name filter and turns child-process profiling
-          // on.
-          ProcessFilterArgument[] filters = null;
-          if (standaloneArguments.ProfileProcessesMask != null)
-            filters = new[] {new ProcessFilterArgument {Active = true, ProcessNameFilter = standaloneArguments.ProfileProcessesMask, Type = FilterType.IncludeByName}};
-          configuration.Argument = new StandaloneArgument
-            {
-              FileName = standaloneArguments.Application.FullPath,
-              Arguments = standaloneArguments.Arguments,
-              WorkingDirectory = (standaloneArguments.WorkingDirectory ?? standaloneArguments.Application.Directory).FullPath,
-              Scope = new ScopeArgument {ProcessFilters = filters},
-              ProfileChildProcesses = filters != null
-            };
-        }
-        else if (attachArguments != null)
-        {
-          var pid = attachArguments.Pid;
-          // The host lives only for the Lifetimes.Using call, just long enough to ask for
-          // attachable processes. ToList keeps the result so it can be both searched and printed.
-          var processesToAttach = Lifetimes.Using(lifetime => HostUtil.CreateHost(hostParameters, lifetime, myHostManager).GetProcessesToAttach()).ToList();
-          var process = processesToAttach.FirstOrDefault(p => p.ProcessId == pid);
-          if (process == null)
+        // With no mask, filters stays null and ProfileChildProcesses is false. A mask such as
+        // "worker*" gives one active include-by-name filter and turns child-process profiling
+        // on.
+        ProcessFilterArgument[] filters = null;
+        if (standaloneArguments.ProfileProcessesMask != null)
+          filters = new[] {new ProcessFilterArgument {Active = true, ProcessNameFilter = standaloneArguments.ProfileProcessesMask, Type = FilterType.IncludeByName}};
+        configuration.Argument = new StandaloneArgument
           {
-            // On a miss, every attachable PID and name is logged before NoConsoleOutputException
-            // is thrown, because the reason has already been reported.
-            myLogger.ErrorOuterWorld("Unable to find the process with the PID {0}: Maybe this is not a .NET process or administrative rights are required to attach to this process.", pid);
-            myLogger.ErrorOuterWorld("Currently running processes:");
-            foreach (var p in processesToAttach)
-              myLogger.ErrorOuterWorld(string.Format("{0} - {1}\n", p.ProcessId, p.Name));
-            throw new NoConsoleOutputException();
-          }
-          // When the process reports several runtimes, Max picks the highest version.
-          configuration.Argument = new AttachArgument
-            {
-              ProcessId = attachArguments.Pid,
-              RuntimeVersion = process.RuntimeVersions.Max()
-            };
-        }
-        else
-          throw new Exception("Invalid command line");
+            FileName = standaloneArguments.Application.FullPath,
+            Arguments = standaloneArguments.Arguments,
+            WorkingDirectory = (standaloneArguments.WorkingDirectory ?? standaloneArguments.Application.Directory).FullPath,
+            Scope = new ScopeArgument {ProcessFilters = filters},
+            ProfileChildProcesses = filters != null
+          };
       }
+      else if (attachArguments != null)
+      {
+        var pid = attachArguments.Pid;
+        // The host lives only for the Lifetimes.Using call, just long enough to ask for
+        // attachable processes. ToList keeps the result so it can be both searched and printed.
+        var processesToAttach = Lifetimes.Using(lifetime => HostUtil.CreateHost(hostParameters, lifetime, myHostManager).GetProcessesToAttach()).ToList();
+        var process = processesToAttach.FirstOrDefault(p => p.ProcessId == pid);
+        if (process == null)
+        {
+          // On a miss, every attachable PID and name is logged before NoConsoleOutputException
+          // is thrown, because the reason has already been reported.
+          myLogger.ErrorOuterWorld("Unable to find the process with the PID {0}: Maybe this is not a .NET process or administrative rights are required to attach to this process.", pid);
+          myLogger.ErrorOuterWorld("Currently running processes:");
+          foreach (var p in processesToAttach)
+            myLogger.ErrorOuterWorld(string.Format("{0} - {1}\n", p.ProcessId, p.Name));
+          throw new NoConsoleOutputException();
+        }
+        // When the process reports several runtimes, Max picks the highest version.
+        configuration.Argument = new AttachArgument
+          {
+            ProcessId = attachArguments.Pid,
+            RuntimeVersion = process.RuntimeVersions.Max()
+          };
+      }
+      else
+        throw new Exception("Invalid command line");
       return configuration;
     }
 
