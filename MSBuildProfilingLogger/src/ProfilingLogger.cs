@@ -66,7 +66,7 @@ namespace MSBuildProfilingLogger
       source.TaskStarted += (sender, args) => Logger.Catch(() => OnTaskStartedEventHandler(args));
       source.TaskFinished += (sender, args) => Logger.Catch(() => OnTaskFinishedEventHandler(args));
       source.BuildStarted += (sender, args) => Logger.Catch(() => OnBuildStartedEventHandler(args));
-      source.ErrorRaised += (sender, args) => Logger.Catch(() => onErrorEventHandler(args));
+      source.ErrorRaised += (sender, args) => Logger.Catch(() => OnErrorEventHandler(args));
     }
 
     public void Shutdown()
@@ -175,7 +175,7 @@ namespace MSBuildProfilingLogger
       myTargetStack.Pop();
     }
 
-    private void onErrorEventHandler(BuildErrorEventArgs e)
+    private void OnErrorEventHandler(BuildErrorEventArgs e)
     {
       myErrors.Add(
         String.Format("{0}\n  {1} {2} ({3}, {4}) - ({5}, {6}) {7} {8}", e.Message, e.Code, e.Subcategory, e.LineNumber,
