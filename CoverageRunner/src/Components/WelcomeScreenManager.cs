@@ -54,7 +54,7 @@ namespace JetBrains.dotCover.StandaloneRunner.Components
       [NotNull] IHistoryManager historyManager, 
       [NotNull] IOpenSnapshotRoutine openSnapshotRoutine, 
       [NotNull] ICoverApplicationRoutine coverApplicationRoutine, 
-      [NotNull] ICoverRoutine cooverRoutine, 
+      [NotNull] ICoverRoutine coverRoutine, 
       [NotNull] IConfiguratorFacade configuratorFacade, 
       [NotNull] ICoverageConfigurationsHistory coverageConfigurationsHistory,
       [NotNull] ITabWellDockingManager dockingManager, 
@@ -64,7 +64,7 @@ namespace JetBrains.dotCover.StandaloneRunner.Components
       if (historyManager == null) throw new ArgumentNullException("historyManager");
       if (openSnapshotRoutine == null) throw new ArgumentNullException("openSnapshotRoutine");
       if (coverApplicationRoutine == null) throw new ArgumentNullException("coverApplicationRoutine");
-      if (cooverRoutine == null) throw new ArgumentNullException("cooverRoutine");
+      if (coverRoutine == null) throw new ArgumentNullException("coverRoutine");
       if (configuratorFacade == null) throw new ArgumentNullException("configuratorFacade");
       if (coverageConfigurationsHistory == null) throw new ArgumentNullException("coverageConfigurationsHistory");
       if (dockingManager == null) throw new ArgumentNullException("dockingManager");
@@ -72,7 +72,7 @@ namespace JetBrains.dotCover.StandaloneRunner.Components
       myHistoryManager = historyManager;
       myOpenSnapshotRoutine = openSnapshotRoutine;
       myCoverApplicationRoutine = coverApplicationRoutine;
-      myCoverRoutine = cooverRoutine;
+      myCoverRoutine = coverRoutine;
       myConfiguratorFacade = configuratorFacade;
       myCoverageConfigurationsHistory = coverageConfigurationsHistory;
       myDockingManager = dockingManager;
