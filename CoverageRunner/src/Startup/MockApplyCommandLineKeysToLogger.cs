@@ -11,7 +11,7 @@ namespace JetBrains.dotCover.StandaloneRunner.Startup
   [PublicAPI, EnvironmentComponent, UsedImplicitly]
   internal class MockApplyCommandLineKeysToLogger : JetBrains.Application.ApplyCommandLineKeysToLogger
   {
-    public MockApplyCommandLineKeysToLogger() : base((IProductCommandLine) null)
+    public MockApplyCommandLineKeysToLogger() : base(null)
     {
     }
   }

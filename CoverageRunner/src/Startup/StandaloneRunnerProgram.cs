@@ -44,7 +44,7 @@ namespace JetBrains.dotCover.StandaloneRunner.Startup
 
       // Disposing this definition when Main exits ends the lifetime that the host and its
       // components are bound to.
-      using (var definition = new TransientLifetime((string) null))
+      using (var definition = new TransientLifetime(null))
       {
         var commandLine = new HostCommandLine(FileSystemUtil.GetCurrentDirectory(), args);
 

@@ -25,7 +25,6 @@ namespace JetBrains.dotCover.StandaloneRunner.Startup
 
     private static void CloseSplashScreen(System.Windows.SplashScreen splash)
     {
-      Action action = null;
       try
       {
         // Fades out over 0.3 seconds. If that throws, a zero-duration close is tried, and any
@@ -34,8 +33,7 @@ namespace JetBrains.dotCover.StandaloneRunner.Startup
       }
       catch
       {
-        action = action ?? (() => splash.Close(TimeSpan.Zero));
-        Logger.CatchSilent(action);
+        Logger.CatchSilent(() => splash.Close(TimeSpan.Zero));
       }
     }
   }
